@@ -38,12 +38,11 @@ namespace TalneTix.GameFramework
         }
 
         /// <summary>
-        /// This does nothing, so SignedInGamer_SignedIn is never subscribed here and Gamer stays
-        /// null.
+        /// Subscribes SignedInGamer_SignedIn, so Gamer holds the player-one gamer once one signs in.
         /// </summary>
         protected void InitializeGamerServices()
         {
-
+            SignedInGamer.SignedIn += SignedInGamer_SignedIn;
         }
 
         protected void InitializeManagers()

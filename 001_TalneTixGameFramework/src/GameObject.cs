@@ -284,7 +284,9 @@ namespace TalneTix.GameFramework
         {
             for (int i = 0; i < depth; i++)
             {
+                Console.Write("  ");
             }
+            Console.WriteLine(Name);
             for (int i = 0; i < Children.Count; i++)
             {
                 Children[i].ShowHierarchyDebugOutput(depth + 1);

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 namespace TalneTix.GameFramework
 {
 	#region Vector2Interpolator class
-    public enum InterpolationType { Linear, Accelerating, Decelerating, Cubic };
 
     /// <summary>
     /// Subclasses blend StartValue and EndValue with the two weights from GetInterpolation.

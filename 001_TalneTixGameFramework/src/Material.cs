@@ -32,11 +32,13 @@ namespace TalneTix.GameFramework
             return retValue;
         }
 
+        [XmlIgnore]
         public Texture2D ColorTexture = null;
         public string ColorTexturePath = "GameFrameworkContent/Textures/Blank";
         public bool DoubleSided = false;
         public int Index;
         public string Name = "NewMaterial";
+        [XmlIgnore]
         public Texture2D NormalTexture = null;
         public string NormalTexturePath = "GameFrameworkContent/Textures/Blank_NRM";
         public float Reflectivity = 0;

@@ -33,5 +33,18 @@ namespace TalneTix.GameFramework
 		}
 
 		#endregion Constructors
+
+		#region Methods
+
+		/// <summary>
+		/// Hands the system on: RenderManager draws it and the update loop steps it.
+		/// </summary>
+		private void FinishInitialization()
+		{
+			AddComponent(new ParticleRenderingComponent(System));
+			AddComponent(new UpdateableComponent(System.Update));
+		}
+
+		#endregion Methods
 	}
 }

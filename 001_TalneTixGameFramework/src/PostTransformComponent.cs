@@ -1,4 +1,3 @@
-using System.ArrayExtension;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

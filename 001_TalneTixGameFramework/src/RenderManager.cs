@@ -443,9 +443,9 @@ namespace TalneTix.GameFramework
                             bool containsMeshName = 
                                 component.MeshFilter.Contains(mesh.Name);
                             // With a non-empty filter, HideSelected skips listed meshes and
-                            // ShowSelected skips unlisted ones.
+                            // DrawSelected skips unlisted ones.
                             if (containsMeshName && component.MeshFilterMode == MeshFilterMode.HideSelected ||
-                               !containsMeshName && component.MeshFilterMode == MeshFilterMode.ShowSelected)
+                               !containsMeshName && component.MeshFilterMode == MeshFilterMode.DrawSelected)
                                 continue;
                         }
 

@@ -1,4 +1,3 @@
-using System.ArrayExtension;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

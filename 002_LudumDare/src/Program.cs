@@ -1,0 +1,13 @@
+namespace LudumDare
+{
+    public static class Program
+    {
+        static void Main()
+        {
+            using (var game = new LudumDareGame())
+            {
+                game.Run();
+            }
+        }
+    }
+}
