@@ -60,3 +60,38 @@ namespace TalneTix.Tests
         }
     }
 }
+
+namespace TalneTix.Tests
+{
+    public static class Scenes
+    {
+        public const string Materials = @"<ArrayOfMaterial>
+  <Material><Name>Default</Name></Material>
+  <Material><Name>Green</Name><Tint><X>0</X><Y>1</Y><Z>0</Z><W>1</W></Tint></Material>
+  <Material><Name>Blue</Name><Tint><X>0</X><Y>0</Y><Z>1</Z><W>1</W></Tint></Material>
+</ArrayOfMaterial>";
+
+        /// <summary>
+        /// A scene with the tests' materials and an active camera at (0, 0, 2) looking at the origin.
+        /// </summary>
+        public static GameObject Make(TestGame game)
+        {
+            string path = System.IO.Path.Combine(AppContext.BaseDirectory, "TestMaterials.xml");
+            System.IO.File.WriteAllText(path, Materials);
+            var scene = new GameObject("Scene", game.RootGameObject);
+            scene.AddComponent(new MaterialSetComponent(scene, path));
+            var camera = new GameObject("Camera", scene);
+            camera.AddComponent(new CameraComponent());
+            game.RenderManager.ActiveCamera = camera;
+            return scene;
+        }
+
+        public static GameObject Place(GameObject parent, FrameworkComponent component, Matrix world)
+        {
+            var gameObject = new GameObject("Placed", parent);
+            gameObject.AddComponent(component);
+            gameObject.AddComponent(new PreTransformComponent(world));
+            return gameObject;
+        }
+    }
+}
