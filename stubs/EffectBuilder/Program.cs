@@ -19,7 +19,7 @@ static class Program
 
     record Param(string Name, byte Class, byte Type, byte Rows = 1, byte Columns = 1, int Elements = 0);
     record Shader(bool IsVertex, string Glsl, bool UsesBuffer, params (string Name, byte Usage, int Index)[] Attributes);
-    record Technique(string Name, int VertexShader, int PixelShader);
+    record Technique(string Name, int VertexShader, int PixelShader, bool DrawsBothSides = false);
 
     static Param Float(string name, int elements = 0) => new Param(name, Scalar, Single, Elements: elements);
     static Param Vec(string name, byte columns, int elements = 0) => new Param(name, Vector, Single, 1, columns, elements);
@@ -85,7 +85,7 @@ vec4 mul(vec4 v, int m) {{ return vec4(dot(v, cb[m]), dot(v, cb[m + 1]), dot(v, 
 
         Write(folder, "SkyCube", new List<Param> { Mat("gViewProjXf"), Vec("gTint", 4), Cube("gCubeTex") }, new[] { 0, 1 },
             new[] { new Shader(true, VertexHead(5) + "void main() {\n    gl_Position = mul(vs_v0, 0);\n    vColor = cb[4];" + PosFixup, true, Position0), PixelShader("vColor") },
-            new[] { new Technique("SkyCube", 0, 1) });
+            new[] { new Technique("SkyCube", 0, 1, DrawsBothSides: true) });
 
         Write(folder, "ParticleEffect", new List<Param> {
                 Mat("gViewProjXf"), Vec("gProjectionScale", 2), Float("gCurrentTime"), Float("gDuration"), Float("gDurationRandomness"),
@@ -185,9 +185,19 @@ void main() {
             w.Write(0);
             w.Write(technique.VertexShader);
             w.Write(technique.PixelShader);
-            w.Write(false); // blend, depth-stencil and rasterizer states are left as set
+            w.Write(false); // blend and depth-stencil states are left as set
             w.Write(false);
-            w.Write(false);
+            // The sky cube is seen from inside, so it culls nothing; other passes leave culling as set.
+            w.Write(technique.DrawsBothSides);
+            if (technique.DrawsBothSides)
+            {
+                w.Write((byte)0); // CullMode.None
+                w.Write(0f);
+                w.Write((byte)0); // FillMode.Solid
+                w.Write(true);
+                w.Write(false);
+                w.Write(0f);
+            }
         }
         w.Write(Encoding.ASCII.GetBytes("MGFX"));
         w.Flush();

@@ -209,6 +209,26 @@ namespace TalneTix.Tests
         }
 
         [Fact]
+        public void InputContextReadsPadAndMouseButtons()
+        {
+            var context = new InputContext();
+            context.CurrentGamePadStates[2] = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A);
+            context.CurrentMouseState = new MouseState(0, 0, 0, ButtonState.Released, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+            Assert.True(context.IsDown(Buttons.A));
+            Assert.False(context.IsDown(Buttons.A, PlayerIndex.One));
+            Assert.True(context.IsSinglePress(Buttons.A));
+            Assert.True(context.IsDown(MouseButton.Middle));
+            Assert.False(context.IsDown(MouseButton.Left));
+            Assert.True(context.IsSinglePress(MouseButton.Middle));
+
+            context.LastGamePadStates[2] = context.CurrentGamePadStates[2];
+            context.LastMouseState = context.CurrentMouseState;
+            Assert.False(context.IsSinglePress(Buttons.A, PlayerIndex.Three));
+            Assert.False(context.IsSinglePress(MouseButton.Middle));
+            Assert.True(context.IsDown(MouseButton.Middle));
+        }
+
+        [Fact]
         public void SoundCuesPlayOnFreeInstances()
         {
             using (var game = new RunningGame())

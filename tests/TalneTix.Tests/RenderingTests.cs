@@ -54,6 +54,8 @@ namespace TalneTix.Tests
                 var tinted = new InstancedModelComponent { Model = instanced.Model, Material = materials["Green"], InstanceTint = Color.Red.ToVector4() };
                 Scenes.Place(scene, tinted, Matrix.CreateScale(0.25f) * Matrix.CreateTranslation(0.5f, 0.6f, 0));
                 scene.AddComponent(new DirectionalLightComponent());
+                scene.AddComponent(new AmbientLightComponent());
+                scene.AddComponent(new PointLightComponent());
 
                 game.Frame();
                 Assert.Equal(Color.Lime, game.Pixel(0.36f, 0.5f));
@@ -80,14 +82,20 @@ namespace TalneTix.Tests
                 game.Frame();
                 Assert.Equal(Color.Blue, game.Pixel(0.36f, 0.5f));
 
+                // The sky cube surrounds the camera in its tint, behind every model.
+                new SkyCubeComponent(scene) { Tint = Color.Orange.ToVector4() };
+                game.Frame();
+                Assert.Equal(Color.Orange, game.Pixel(0.05f, 0.05f));
+                Assert.Equal(Color.Blue, game.Pixel(0.36f, 0.5f));
+
                 // The debug views: no HDR still copies the scene; the shadow map replaces it.
                 game.RenderManager.HdrEnabled = false;
                 game.RenderManager.WireframeEnabled = true;
                 game.Frame();
-                Assert.Equal(Color.LightSkyBlue, game.Pixel(0.05f, 0.05f));
+                Assert.Equal(Color.Orange, game.Pixel(0.05f, 0.05f));
                 game.RenderManager.DisplayShadowMap = true;
                 game.Frame();
-                Assert.NotEqual(Color.LightSkyBlue, game.Pixel(0.05f, 0.05f));
+                Assert.NotEqual(Color.Orange, game.Pixel(0.05f, 0.05f));
             }
         }
 
