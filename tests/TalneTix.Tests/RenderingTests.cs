@@ -7,13 +7,12 @@ using Microsoft.Xna.Framework.Graphics;
 using Particle3DSample;
 using TalneTix.GameFramework;
 using Xunit;
+using static TalneTix.Tests.Time;
 
 namespace TalneTix.Tests
 {
     public class RenderingTests
     {
-        static GameTime Seconds(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
-
         [Fact]
         public void AFrameUpdatesAfterPhysicsAndDraws()
         {

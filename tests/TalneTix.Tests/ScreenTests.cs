@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using TalneTix.GameFramework;
 using Xunit;
+using static TalneTix.Tests.Time;
 
 namespace TalneTix.Tests
 {
     public class ScreenTests
     {
-        static GameTime Seconds(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
-
         static GameScreenComponent Screen(string name, GameObject parent, List<float> positions)
         {
             var screen = new GameObject(name, parent);

@@ -6,13 +6,12 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using TalneTix.GameFramework;
 using Xunit;
+using static TalneTix.Tests.Time;
 
 namespace TalneTix.Tests
 {
     public class StorageAndPhysicsTests
     {
-        static GameTime Seconds(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
-
         [Fact]
         public void StorageCallsBackOnTheNextUpdateAndOnlyPlayerOneSignInIsKept()
         {

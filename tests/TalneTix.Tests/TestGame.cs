@@ -49,6 +49,11 @@ namespace TalneTix.Tests
         }
     }
 
+    public static class Time
+    {
+        public static GameTime Seconds(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
+    }
+
     public static class Input
     {
         /// <summary>

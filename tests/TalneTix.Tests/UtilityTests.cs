@@ -4,13 +4,12 @@ using System.Text;
 using Microsoft.Xna.Framework;
 using TalneTix.GameFramework;
 using Xunit;
+using static TalneTix.Tests.Time;
 
 namespace TalneTix.Tests
 {
     public class UtilityTests
     {
-        static GameTime Seconds(double seconds) => new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
-
         [Fact]
         public void PropertyAnimationRunsFromStartToItsEndValue()
         {
