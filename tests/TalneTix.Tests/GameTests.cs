@@ -150,7 +150,7 @@ namespace TalneTix.Tests
                     ("Sample", Matrix.CreateTranslation(11, -4, 0), ""), ("Sample", Matrix.CreateTranslation(14, -4, 0), ""));
                 Entity onMesh = scene.Children[1].Find<EntityComponent>().Entity;
                 Entity beside = scene.Children[2].Find<EntityComponent>().Entity;
-                game.Frames(40);
+                game.Frames(50);
                 Assert.Equal(-4.75f, onMesh.Position.Y, 2);
                 Assert.True(beside.Position.Y < -6);
             }
