@@ -38,6 +38,7 @@ namespace TalneTix.GameFramework
             {
                 if (cType == typeof(InstancedModelComponent) ||
                     cType == typeof(ModelComponent) ||
+                    cType == typeof(SkinnedModelComponent) ||
                     cType == typeof(SpriteComponent) ||
                     cType == typeof(TextComponent) ||
                     cType == typeof(SkyCubeComponent) ||

@@ -26,11 +26,10 @@ namespace TalneTix.GameFramework
             List<FrameworkComponent> directionalLights = locator.GetComponents(typeof(DirectionalLightComponent));
 			List<FrameworkComponent> pointLights = locator.GetComponents(typeof(PointLightComponent));
 
-            // If none are found, the previous Ambient is kept rather than cleared. The same
-            // applies to Directional.
-            if (ambientLights.Count > 0) { Ambient = (AmbientLightComponent)ambientLights[0]; }
+            // If none are found, Ambient becomes null. The same applies to Directional.
+            Ambient = ambientLights.Count > 0 ? (AmbientLightComponent)ambientLights[0] : null;
 
-            if (directionalLights.Count > 0) { Directional = (DirectionalLightComponent)directionalLights[0]; }
+            Directional = directionalLights.Count > 0 ? (DirectionalLightComponent)directionalLights[0] : null;
 
             Points.Clear();
             // Lights are renderable types, so hidden lights and lights under hidden ancestors

@@ -34,9 +34,7 @@ namespace TalneTix.GameFramework
 
         public void Reload()
         {
-            // Overwrites the working copy with an absolute source path and then reloads. This only
-            // works on a machine where that path exists.
-            File.Copy("C:\\Users\\DevUser\\Documents\\Visual Studio 2010\\Projects\\XNA\\LudumDareBase\\LudumDare\\Content\\Materials\\Materials.xml", "Content\\Materials\\Materials.xml", true);
+            // Reads the set's own file again.
             LoadMaterialSet(m_MaterialsPath);
         }
 

@@ -105,9 +105,10 @@ namespace TalneTix.GameFramework
             if (order == 1)
             {
                 // The second clause makes a zero-width span count as 1 when t sits exactly on a
-                // repeated knot.
+                // repeated knot; the third makes the last non-empty span count at the final knot.
                 if (t >= Knots[i] && t < Knots[i + 1] ||
-                    (t == Knots[i] && t == Knots[i + 1]))
+                    (t == Knots[i] && t == Knots[i + 1]) ||
+                    (Knots[i] < t && t == Knots[i + 1] && t == Knots[Knots.Count - 1]))
                 {
                     return 1;
                 }

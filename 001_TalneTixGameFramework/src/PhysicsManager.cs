@@ -64,7 +64,8 @@ namespace TalneTix.GameFramework
         void HandleCustomExtensions(BEPUphysics.Space space)
         {
             // Iterate through joints and see if any are broken
-            for (int i = 0; i < space.Solver.SolverUpdateables.Count; i++)
+            // Backwards, so removing a joint does not skip the one after it.
+            for (int i = space.Solver.SolverUpdateables.Count - 1; i >= 0; i--)
             {
                 // Exact type match: subclasses of BreakableWeldJoint are not checked here.
                 if (space.Solver.SolverUpdateables[i].GetType() == typeof(BreakableWeldJoint))

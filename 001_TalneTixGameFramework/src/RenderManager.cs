@@ -243,7 +243,7 @@ namespace TalneTix.GameFramework
                     var offset = new Vector2(40f, 40f) *  text.Size;
                     m_SpriteBatch.DrawString(text.Font, text.TextBuilder,
                         pos + offset,
-                        Color.Black,
+                        new Color(0, 0, 0, text.Alpha),
                         0,
                         origin,
                         scale,
@@ -468,9 +468,15 @@ namespace TalneTix.GameFramework
                         }
 
                         // Per-mesh override, keyed by the mesh's parent bone name, replaces the
-                        // group material and stays set for later draws until the material changes.
-                        if (component.MeshMaterials.ContainsKey(mesh.ParentBone.Name))
-                            SetMaterialParameters(effect, component.MeshMaterials[mesh.ParentBone.Name]);
+                        // group material for this component's mesh only.
+                        Material meshMaterial;
+                        if (!component.MeshMaterials.TryGetValue(mesh.ParentBone.Name, out meshMaterial))
+                            meshMaterial = material;
+                        if (meshMaterial != lastMaterial)
+                        {
+                            SetMaterialParameters(effect, meshMaterial);
+                            lastMaterial = meshMaterial;
+                        }
 
                         foreach (var meshPart in mesh.MeshParts)
                         {

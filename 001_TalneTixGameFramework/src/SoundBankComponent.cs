@@ -93,9 +93,9 @@ namespace TalneTix.GameFramework
 
         public void SetVolume(string cueName, float volume)
         {
-            // Only instance 0 is changed. The other polyphony instances keep the volume loaded
-            // from XML.
-            m_CueMappings[cueName][0].Volume = volume;
+            // Every polyphony instance of the cue takes the new volume.
+            foreach (var instance in m_CueMappings[cueName])
+                instance.Volume = volume;
         }
     }
 }

@@ -174,6 +174,7 @@ namespace TalneTix.GameFramework
             }
             else
             {
+                float_val = (float)Math.Round(float_val, (int)decimal_places, MidpointRounding.AwayFromZero);
                 var int_part = (int)float_val;
 
                 if (float_val < 0.0f && int_part == 0)

@@ -240,7 +240,7 @@ namespace TalneTix.Tests
                 for (int i = 0; i < 5; i++) bank.Play("ProteinPickup");
                 Assert.All(instances, i => Assert.Equal(SoundState.Playing, i.State));
                 bank.SetVolume("ProteinPickup", 0.5f);
-                Assert.Equal(0.5f, instances[0].Volume);
+                Assert.All(instances, i => Assert.Equal(0.5f, i.Volume));
                 Assert.Throws<KeyNotFoundException>(() => bank.Play("Missing"));
             }
         }
@@ -259,17 +259,13 @@ namespace TalneTix.Tests
                 File.WriteAllText("Duplicates.xml", "<ArrayOfMaterial><Material><Name>A</Name></Material><Material><Name>A</Name></Material></ArrayOfMaterial>");
                 Assert.Throws<ArgumentException>(() => new MaterialSetComponent(game.Level, "Duplicates.xml"));
 
-                // Reload first copies the author's working file into place, then reads the set again.
+                // Reload reads the set's own file again.
                 File.WriteAllText("Reloaded.xml", "<ArrayOfMaterial><Material><Name>A</Name></Material></ArrayOfMaterial>");
                 var reloaded = new MaterialSetComponent(game.Level, "Reloaded.xml");
-                string source = "C:\\Users\\DevUser\\Documents\\Visual Studio 2010\\Projects\\XNA\\LudumDareBase\\LudumDare\\Content\\Materials\\Materials.xml";
-                File.WriteAllText(source, "");
                 File.WriteAllText("Reloaded.xml", "<ArrayOfMaterial><Material><Name>B</Name></Material></ArrayOfMaterial>");
                 reloaded.Reload();
                 Assert.Equal("B", reloaded["B"].Name);
                 Assert.Throws<KeyNotFoundException>(() => reloaded["A"]);
-                File.Delete(source);
-                File.Delete("Content\\Materials\\Materials.xml");
             }
         }
 

@@ -75,11 +75,13 @@ namespace TalneTix.Tests
                 game.Frame();
                 Assert.Equal(Color.LightSkyBlue, game.Pixel(0.36f, 0.5f));
 
-                // A per-mesh material replaces the group's.
+                // A per-mesh material replaces the group's for that component only.
                 cube.MeshFilter = null;
+                Scenes.Place(scene, new ModelComponent { Model = cube.Model, Material = materials["Green"] }, Matrix.CreateScale(0.25f) * Matrix.CreateTranslation(-0.5f, 0.6f, 0));
                 cube.MeshMaterials[cube.Model.Meshes[0].ParentBone.Name] = materials["Blue"];
                 game.Frame();
                 Assert.Equal(Color.Blue, game.Pixel(0.36f, 0.5f));
+                Assert.Equal(Color.Lime, game.Pixel(0.36f, 0.3f));
 
                 // The sky cube surrounds the camera in its tint, behind every model.
                 new SkyCubeComponent(scene) { Tint = Color.Orange.ToVector4() };
@@ -95,6 +97,15 @@ namespace TalneTix.Tests
                 game.RenderManager.DisplayShadowMap = true;
                 game.Frame();
                 Assert.NotEqual(Color.Orange, game.Pixel(0.05f, 0.05f));
+
+                // A light that is no longer found is no longer used.
+                var lighting = new LightingParameters();
+                lighting.Update(game.Locator);
+                Assert.NotNull(lighting.Ambient);
+                scene.Find<AmbientLightComponent>().Visible = false;
+                game.Locator.Update();
+                lighting.Update(game.Locator);
+                Assert.Null(lighting.Ambient);
             }
         }
 
@@ -172,6 +183,12 @@ namespace TalneTix.Tests
                 // Centred: the text covers both sides of the middle.
                 Assert.Contains(Color.Lime, region.Where((c, i) => i % 200 < 90));
                 Assert.Contains(Color.Lime, region.Where((c, i) => i % 200 > 110));
+
+                // The shadow fades with the text.
+                text.Alpha = 0;
+                game.Frame();
+                game.GraphicsDevice.GetBackBufferData(new Rectangle(300, 330, 200, 60), region, 0, region.Length);
+                Assert.All(region, c => Assert.Equal(Color.LightSkyBlue, c));
 
                 game.RenderManager.Disable2d = true;
                 game.Frame();
@@ -278,6 +295,10 @@ namespace TalneTix.Tests
                 TimeSpan paused = skinned.ElapsedTime;
                 game.Frame();
                 Assert.Equal(paused, skinned.ElapsedTime);
+
+                skinned.Visible = false;
+                game.Frame();
+                Assert.Equal(Color.LightSkyBlue, game.Pixel(0.5f, 0.5f));
             }
         }
 

@@ -74,6 +74,11 @@ namespace TalneTix.Tests
                 for (int i = 0; i < 3; i++) game.PhysicsManager.Update(Seconds(0.1));
                 Assert.True(breaking.CombinedStrain > breaking.MaxStrain);
                 Assert.Equal(new object[] { holding }, activeSpace.Space.Solver.SolverUpdateables);
+                // Two joints over their strain in one step both break.
+                activeSpace.Space.Add(new BreakableWeldJoint(anchor, falling, 0));
+                activeSpace.Space.Add(new BreakableWeldJoint(anchor, falling, 0));
+                game.PhysicsManager.Update(Seconds(0.1));
+                Assert.Equal(new object[] { holding }, activeSpace.Space.Solver.SolverUpdateables);
 
                 // An entity leaves its space with its component.
                 var ball = new GameObject("Ball", game.RootGameObject);

@@ -89,8 +89,9 @@ namespace TalneTix.Tests
             Assert.Equal(new float[] { 0, 0, 0, 1, 2, 3, 3, 3 }, curve.Knots);
             Assert.Equal(0, curve.GetStartT());
             Assert.Equal(3, curve.GetEndT());
-            // Clamped at the start, and the basis sums to one inside.
+            // Clamped at both ends, and the basis sums to one inside.
             Assert.Equal(Vector3.Zero, curve.Sample(0));
+            Assert.Equal(new Vector3(4, 0, 0), curve.Sample(curve.GetEndT()));
             Assert.Equal(0.125f, curve.N(1, 1.5f), 4);
             Assert.Equal(0.75f, curve.N(2, 1.5f), 4);
             float sum = 0;
@@ -117,8 +118,9 @@ namespace TalneTix.Tests
             var text = new StringBuilder();
             text.Concat(42, 5).Append('|').Concat(-42, 5).Append('|').Concat(int.MinValue).Append('|')
                 .Concat(255u, 4, ' ', 16).Append('|').Concat(3.14159f, 2).Append('|').Concat(-0.5f, 1).Append('|')
-                .Concat(2.5f, 0).Append('|').Concat(-2.5f, 0).Append('|').Concat(1.5f);
-            Assert.Equal("00042|-00042|-2147483648|  FF|3.14|-0.5|3|-3|1.50000", text.ToString());
+                .Concat(2.5f, 0).Append('|').Concat(-2.5f, 0).Append('|').Concat(1.5f)
+                .Append('|').Concat(1.9999f, 2).Append('|').Concat(-1.9999f, 2);
+            Assert.Equal("00042|-00042|-2147483648|  FF|3.14|-0.5|3|-3|1.50000|2.00|-2.00", text.ToString());
         }
 
         [Fact]
