@@ -128,10 +128,10 @@ namespace TalneTix.GameFramework
                 return;
             }
 
-            // get the middle of the screen
+            // get the middle of the window, in the window's own coordinates as the mouse gives them
             Point screenCenter = new Point(
-                Game.GraphicsDevice.DisplayMode.Width / 2,
-                Game.GraphicsDevice.DisplayMode.Height / 2);
+                Game.Window.ClientBounds.Width / 2,
+                Game.Window.ClientBounds.Height / 2);
             Point mouseLookDelta = new Point(0, 0);
             // Set the mouse position to the center of the screen
             // and store the values from the last frame's mouse state

@@ -380,9 +380,9 @@ namespace TalneTix.GameFramework
         {
             Matrix[] boneTransforms = Resources.MatrixArrays.Take();
 
-            // Starts from an all-zero box, so the result always includes the origin and no scene
+            // Starts from an empty box, so the result holds only the scene; a scene with no models
             // gives a zero box at the origin.
-            BoundingBox retExtents = new BoundingBox();
+            BoundingBox retExtents = new BoundingBox(new Vector3(float.MaxValue), new Vector3(float.MinValue));
             BoundingSphere transformedSphere, combinedInstancesSphere;
             BoundingBox sphereMeshBox;
 
@@ -452,6 +452,7 @@ namespace TalneTix.GameFramework
 
             Resources.MatrixArrays.GiveBack(boneTransforms);
 
+            if (retExtents.Min.X > retExtents.Max.X) retExtents = new BoundingBox();
             return retExtents;
         }
 

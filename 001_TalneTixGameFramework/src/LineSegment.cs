@@ -84,6 +84,8 @@ namespace TalneTix.GameFramework
 			
 			//NaNs arise when axis is zero, fall back to a fixed axis
 			if (float.IsNaN(axis.X)) axis = Vector3.Right;
+			// A zero-length segment has no direction; no turn leaves it a point at the centre.
+			if (float.IsNaN(angle)) angle = 0;
 			
 			// Any axis perpendicular to Down works here, because angle 0 leaves the line as it is
 			// and angle π flips it.

@@ -45,9 +45,11 @@ namespace TalneTix.GameFramework
             m_Materials.Clear();
 
             var deserializer = new XmlSerializer(typeof(List<Material>));
-            var file = File.OpenText(materialsPath);
-            var materials = (List<Material>)deserializer.Deserialize(file);
-            file.Close();
+            List<Material> materials;
+            using (var file = File.OpenText(materialsPath))
+            {
+                materials = (List<Material>)deserializer.Deserialize(file);
+            }
 
             for (var i = 0; i < materials.Count; ++i)
             {

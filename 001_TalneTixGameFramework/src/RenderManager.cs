@@ -67,8 +67,8 @@ namespace TalneTix.GameFramework
 
                 if (m_ImageDumper == null)
                 {
-                    // Created lazily with the dump target's size; if the back buffer is resized
-                    // later this writer keeps the old size.
+                    // Created lazily with the dump target's size; a reset of the GPU resources
+                    // drops it, so it is made again with the new size.
                     m_ImageDumper = new BmpWriter(m_DumpTarget.Width, m_DumpTarget.Height);
                     m_ImageDumper.imageFormat = ImageFormat.Jpeg;
                 }
@@ -89,6 +89,16 @@ namespace TalneTix.GameFramework
         /// </summary>
         public void InitializeOrResetGpuResources()
         {
+            // The objects of an earlier call hold GPU memory, so they are released first.
+            if (m_SceneTarget != null)
+            {
+                m_SpriteBatch.Dispose();
+                m_WireframeState.Dispose();
+                m_SceneTarget.Dispose();
+                m_DumpTarget.Dispose();
+            }
+            m_ImageDumper = null;
+
             m_SpriteBatch = new SpriteBatch(m_Graphics);
 
             m_WireframeState = new RasterizerState();

@@ -23,9 +23,11 @@ namespace TalneTix.GameFramework
             m_Owner = owner;
             m_CueMappings = new Dictionary<string, SoundEffectInstance[]>();
 
-            var file = File.OpenText(cueFilePath);
-
-            var document = XDocument.Load(file);
+            XDocument document;
+            using (var file = File.OpenText(cueFilePath))
+            {
+                document = XDocument.Load(file);
+            }
             var cueRows = document.Descendants("Cue");
             foreach (var cueRow in cueRows)
             {
@@ -67,8 +69,6 @@ namespace TalneTix.GameFramework
                     m_CueMappings[name][i] = instance;
                 }
             }
-
-            file.Close();
         }
 
         public virtual void Dispose()

@@ -29,6 +29,8 @@ namespace LudumDare
             // With no resolver, external DTDs and entities are never fetched from disk or the
             // network.
             readerSettings.XmlResolver = null;
+            // The reader closes the stream when it is done, so no later exception leaves it open.
+            readerSettings.CloseInput = true;
             XDocument doc;
             using (XmlReader reader = XmlReader.Create(s, readerSettings))
             {
@@ -142,8 +144,7 @@ namespace LudumDare
 
             }
 
-            // XmlReader.Create leaves a passed TextReader open by default, so the stream has to be
-            // closed here.
+            // CloseInput has closed the stream already; closing it again does nothing.
             s.Close(); //Be sure to close while not under a using structure!
         }
     }

@@ -285,6 +285,9 @@ namespace TalneTix.Tests
                 game.Frames(5);
                 Assert.True(game.Camera.Position.Y > start.Y);
                 Input.Hold();
+                // The cursor is parked at the middle of the window, not of the display.
+                Rectangle window = game.Game.Window.ClientBounds;
+                Assert.Equal(new Point(window.Width / 2, window.Height / 2), Mouse.GetState().Position);
 
                 var ball = game.Level.Children.First(c => c.Name == "Ball");
                 var follower = new FixedCamera(ball);
