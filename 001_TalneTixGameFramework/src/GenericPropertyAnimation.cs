@@ -3,16 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace TalneTix.GameFramework
 {
-	public class TextSizeSetter : PropertySetter<TextComponent, float>
-	{
-		public TextSizeSetter(TextComponent target) : base(target) { }
-		
-		public override void SetValue(float value)
-		{
-			Target.Size = value;
-		}
-	}
-	
 	public class PropertyAnimation<ObjectType, PropertyType> : PropertyAnimation
 	{
 		public PropertySetter<ObjectType, PropertyType> Setter;
