@@ -20,17 +20,17 @@ namespace LudumDare.GameObjects
             // differs.
             if (!DebugSettings.DisableInstancing)
             {
-                InstancedModelComponent Mat = new InstancedModelComponent();
-                Mat.Model = GetContentManager().Load<Model>("Content/Models/RedProtein");
-                Mat.Material = Nearest<MaterialSetComponent>()["YellowProtein"];
-                AddComponent(Mat);
+                InstancedModelComponent model = new InstancedModelComponent();
+                model.Model = GetContentManager().Load<Model>("Content/Models/RedProtein");
+                model.Material = Nearest<MaterialSetComponent>()["YellowProtein"];
+                AddComponent(model);
             }
             else
             {
-                ModelComponent Mat = new ModelComponent();
-                Mat.Model = GetContentManager().Load<Model>("Content/Models/RedProtein");
-                Mat.Material = Nearest<MaterialSetComponent>()["YellowProtein"];
-                AddComponent(Mat);
+                ModelComponent model = new ModelComponent();
+                model.Model = GetContentManager().Load<Model>("Content/Models/RedProtein");
+                model.Material = Nearest<MaterialSetComponent>()["YellowProtein"];
+                AddComponent(model);
             }
 
             EntityComponent ent = new EntityComponent();
