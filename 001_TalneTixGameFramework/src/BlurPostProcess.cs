@@ -28,7 +28,7 @@ namespace TalneTix.GameFramework
 		{
 			// One texel in texture coordinates. Offsets are 0 to 5 texels, with sample 0 on the
 			// centre texel; a width of 1280 gives steps of 1/1280.
-			float xOffsetSize = 1.0f / (float)inputTexture.Width;
+			float xOffsetSize = 1.0f / inputTexture.Width;
 
 			//Fill offsets array
 			for (int i = 0; i < m_SampleOffsets.Length; i++)
@@ -43,7 +43,7 @@ namespace TalneTix.GameFramework
 
 		public void ApplyVerticalPass(Texture2D inputTexture)
 		{
-			float yOffsetSize = 1.0f / (float)inputTexture.Height;
+			float yOffsetSize = 1.0f / inputTexture.Height;
 
 			//Fill offsets array
 			for (int i = 0; i < m_SampleOffsets.Length; i++)

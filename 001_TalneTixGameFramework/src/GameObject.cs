@@ -242,10 +242,10 @@ namespace TalneTix.GameFramework
         {
             // This object's own components are searched first, then each ancestor in turn. The
             // nearest match wins.
-            FrameworkComponent foundComponent = (FrameworkComponent)Find<T>();
+            T foundComponent = Find<T>();
             if (foundComponent != null)
             {
-                return (T)foundComponent;
+                return foundComponent;
             }
             if (Parent != null)
             {

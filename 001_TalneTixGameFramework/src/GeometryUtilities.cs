@@ -392,7 +392,7 @@ namespace TalneTix.GameFramework
                 WrappedVertexBuffer instanceBuffer = sortManager.InstancedModelBuffers[bufferIndex];
                 // Bone transforms are recopied only when the model changes between consecutive
                 // buffers, so buffers sharing a model should be adjacent to avoid repeat copies.
-                if ((object)instanceBuffer.Model != (object)model)
+                if (instanceBuffer.Model != model)
                 {
                     // The array may grow past its pooled size, and the resized array is the one
                     // given back.
@@ -426,7 +426,7 @@ namespace TalneTix.GameFramework
                 // Every list is read at index 0, so an empty list in NormalModels throws; all
                 // entries in one list are treated as sharing that first model.
                 Model parentModel = modelList[0].Model;
-                if ((object)parentModel != (object)model)
+                if (parentModel != model)
                 {
                     if (boneTransforms.Length < parentModel.Bones.Count)
                     {
