@@ -310,7 +310,7 @@ namespace TalneTix.GameFramework
         {
             // Each object is added at most once. Only its first component assignable to T is
             // tested.
-            bool subtreeExcluded = true;
+            bool searchChildren = true;
 
             IList<FrameworkComponent> components = gameObject.Components;
             for (int n = components.Count, i = 0; i < n; i++)
@@ -327,7 +327,7 @@ namespace TalneTix.GameFramework
                     {
                         // A matching component that fails the test prunes this object's whole
                         // subtree.
-                        subtreeExcluded = false;
+                        searchChildren = false;
                         break;
                     }
                 }
@@ -335,7 +335,7 @@ namespace TalneTix.GameFramework
 
             // Descends both after a match and when no component of T is present. It stops only
             // where a component of T fails the test.
-            if (subtreeExcluded)
+            if (searchChildren)
             {
                 for (int n = gameObject.Children.Count, i = 0; i < n; i++)
                 {
