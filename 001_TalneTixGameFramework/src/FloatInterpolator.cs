@@ -25,8 +25,7 @@ namespace TalneTix.GameFramework
         {
             float mult1, mult2;
             GetInterpolation(amount, out mult1, out mult2);
-            float result = mult1 * StartValue + mult2 * EndValue;
-            return result;
+            return mult1 * StartValue + mult2 * EndValue;
         }
     }
 }

@@ -77,9 +77,7 @@ namespace TalneTix.GameFramework
             float multiplier1, multiplier2;
             GetInterpolation(amount, out multiplier1, out multiplier2);
             // Example: Start (0,0), End (10,0), Accelerating at 0.5 gives (1.25,0).
-            Vector2 value = multiplier1 * StartValue + multiplier2 * EndValue;
-
-            return value;
+            return multiplier1 * StartValue + multiplier2 * EndValue;
         }
     }
 	#endregion

@@ -72,8 +72,7 @@ namespace TalneTix.GameFramework
         {
             // With endpoint knots this is the final knot value, for example 3 in
             // [0,0,0,1,2,3,3,3].
-            var returnValue = Knots[Knots.Count - Order];
-            return returnValue;
+            return Knots[Knots.Count - Order];
         }
 
         /// <summary>
@@ -83,8 +82,7 @@ namespace TalneTix.GameFramework
         {
             // Example: Order 3 starts at Knots[2], which is 0 for endpoint knots and 2 for uniform
             // knots.
-            var returnValue = Knots[Order - 1];
-            return returnValue;
+            return Knots[Order - 1];
         }
 
         /// <summary>
@@ -92,8 +90,7 @@ namespace TalneTix.GameFramework
         /// </summary>
         public float N(int i, float t)
         {
-            var returnValue = N(i, Order, t);
-            return returnValue;
+            return N(i, Order, t);
         }
 
         /// <summary>
@@ -140,8 +137,7 @@ namespace TalneTix.GameFramework
                 leftTerm = (Knots[i + order] - t) / denominator * N(i + 1, order - 1, t);
             }
 
-            var returnValue = rightTerm + leftTerm;
-            return returnValue;
+            return rightTerm + leftTerm;
         }
 
         public void Plot(GameObject parent, Vector4 color, float stepSize)
@@ -207,12 +203,9 @@ namespace TalneTix.GameFramework
         public float R(int i, float t)
         {
             // Summation over all basis functions.
-            var min = 0;
-            var max = ControlPoints.Count - 1;
             float n = 0;
             float numerator = 0;
-            int j;
-            for (j = min; j <= max; j++)
+            for (var j = 0; j < ControlPoints.Count; j++)
             {
                 var leftTerm = N(j, Order, t);
                 if (j == i)
@@ -232,8 +225,7 @@ namespace TalneTix.GameFramework
                 return 1;
             }
 
-            var returnValue = scalar * numerator;
-            return returnValue;
+            return scalar * numerator;
         }
 
         /// <summary>

@@ -36,8 +36,7 @@ namespace TalneTix.GameFramework
             m_ScreensRoot.Add(m_PendingScreens);
 
             m_ActiveScreens = new GameObject("ActiveScreensRoot");
-            RenderableComponent comp2 = new RenderableComponent();
-            m_ActiveScreens.AddComponent(comp2);
+            m_ActiveScreens.AddComponent(new RenderableComponent());
             m_ScreensRoot.Add(m_ActiveScreens);
 
             m_TransitionState = ScreenTransitionState.Off;

@@ -8,8 +8,7 @@ namespace TalneTix.GameFramework
         {
             // Light view is rooted at the origin, looking along the light direction; the camera
             // argument is not used.
-            Matrix lightView = Matrix.CreateLookAt(Vector3.Zero, -lightDirection, Vector3.Up);
-            return lightView;
+            return Matrix.CreateLookAt(Vector3.Zero, -lightDirection, Vector3.Up);
         }
     }
 }
