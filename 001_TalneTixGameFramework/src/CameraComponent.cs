@@ -15,7 +15,7 @@ namespace TalneTix.GameFramework
 			ViewInverse = Matrix.Invert(View);
 			// 60° converted to radians (≈1.047). 1.778 is the 16:9 aspect ratio, and depth runs
 			// from 0.1 to 30.
-			Projection = Matrix.CreatePerspectiveFieldOfView(60f / (float)(180f / Math.PI), 1.778f, 0.1f, 30f);
+			Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(60f), 1.778f, 0.1f, 30f);
 		}
 	}
 }

@@ -43,7 +43,7 @@ namespace TalneTix.GameFramework
 		private void OnUpdate(GameTime gameTime)
 		{
 			//Get current framerate
-			float currentFramerate = 1.0f / (float)(gameTime.ElapsedGameTime.TotalSeconds);
+			float currentFramerate = 1.0f / (float)gameTime.ElapsedGameTime.TotalSeconds;
 			// Zero elapsed time makes the division infinite, so the frame is skipped to keep
 			// infinity out of the running average.
 			if (float.IsInfinity(currentFramerate)) return; //Happens when the game first starts

@@ -349,7 +349,6 @@ namespace TalneTix.GameFramework
             triangles[11][0] = corners[7];
             triangles[11][1] = corners[6];
             triangles[11][2] = corners[5];
-            return;
         }
 
         /// <summary>

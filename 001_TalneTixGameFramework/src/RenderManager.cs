@@ -210,8 +210,8 @@ namespace TalneTix.GameFramework
                 SpriteComponent sprite = (SpriteComponent)sprites[i];
                 // Position is the sprite's centre: with width 1280, X 0.5 and size 0.2 the left
                 // edge is (0.5 - 0.1) * 1280 = 512.
-                var rect = new Rectangle((int)(((sprite.Position.X - sprite.Size.X / 2) * width)),
-                                         (int)(((sprite.Position.Y - sprite.Size.Y / 2) * height)),
+                var rect = new Rectangle((int)((sprite.Position.X - sprite.Size.X / 2) * width),
+                                         (int)((sprite.Position.Y - sprite.Size.Y / 2) * height),
                                          (int)(sprite.Size.X * width),
                                          (int)(sprite.Size.Y * height));
 
